@@ -69,10 +69,11 @@ namespace CleanUsingXmlns
                                 // Are we done with the namespace declarations?
                                 if (foundXmlns)
                                 {
-                                    // The first line holding '>' is taken to close the root tag.
+                                    // The first line holding '>' is taken to close the root tag,
+                                    // skipping an XML declaration or comment line before it.
                                     // That line is still converted, and later lines are copied
                                     // unchanged.
-                                    if (l.Contains('>'))
+                                    if (l.Contains('>') && !l.TrimStart().StartsWith("<?") && !l.TrimStart().StartsWith("<!--"))
                                     {
                                         foundXmlns = false;
                                     }
@@ -130,13 +131,12 @@ namespace CleanUsingXmlns
                                                     {
                                                         string xmlnsValue = l.Substring(i, j - i);
 
-                                                        // When an assembly part is present, the text after
-                                                        // '=' (the assembly name) becomes the using target.
-                                                        // For example,
+                                                        // When an assembly part is present, it is dropped and
+                                                        // the namespace becomes the using target. For example,
                                                         // "\"clr-namespace:Foo.Bar;assembly=Foo" becomes
-                                                        // "\"using:Foo". Without an '=', the namespace after
+                                                        // "\"using:Foo.Bar". Without a ';', the namespace after
                                                         // the colon is kept.
-                                                        string fixedValue = (xmlnsValue.IndexOf('=') >= 0) ? ("\"using:" + xmlnsValue.Substring(xmlnsValue.IndexOf('=') + 1)) : ("\"using:" + xmlnsValue.Substring(xmlnsValue.IndexOf(':') + 1));
+                                                        string fixedValue = (xmlnsValue.IndexOf(';') >= 0) ? ("\"using:" + xmlnsValue.Substring(xmlnsValue.IndexOf(':') + 1, xmlnsValue.IndexOf(';') - xmlnsValue.IndexOf(':') - 1)) : ("\"using:" + xmlnsValue.Substring(xmlnsValue.IndexOf(':') + 1));
 
                                                         l = l.Replace(xmlnsValue, fixedValue);
                                                         modifiedFile = true;

@@ -58,7 +58,7 @@ namespace CleanUsingXmlns.Tests
 
             Assert.Equal(new[] {
                 "<Page x:Class=\"App.Main\"",
-                "      xmlns:c=\"using:Foo\"",
+                "      xmlns:c=\"using:Foo.Controls\"",
                 "      xmlns:v=\"using:Bar.Views\">",
                 "</Page>" }, File.ReadAllLines(path));
             Assert.Equal("CleanUsingXmlns updated file: " + path + Environment.NewLine, output);
