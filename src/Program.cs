@@ -131,12 +131,12 @@ namespace CleanUsingXmlns
                                                     {
                                                         string xmlnsValue = l.Substring(i, j - i);
 
-                                                        // When an assembly part is present, it is dropped and
-                                                        // the namespace becomes the using target. For example,
+                                                        // The namespace after the colon becomes the using
+                                                        // target, and any assembly part after ';' is dropped.
+                                                        // For example,
                                                         // "\"clr-namespace:Foo.Bar;assembly=Foo" becomes
-                                                        // "\"using:Foo.Bar". Without a ';', the namespace after
-                                                        // the colon is kept.
-                                                        string fixedValue = (xmlnsValue.IndexOf(';') >= 0) ? ("\"using:" + xmlnsValue.Substring(xmlnsValue.IndexOf(':') + 1, xmlnsValue.IndexOf(';') - xmlnsValue.IndexOf(':') - 1)) : ("\"using:" + xmlnsValue.Substring(xmlnsValue.IndexOf(':') + 1));
+                                                        // "\"using:Foo.Bar".
+                                                        string fixedValue = "\"using:" + xmlnsValue.Substring(xmlnsValue.IndexOf(':') + 1).Split(';')[0];
 
                                                         l = l.Replace(xmlnsValue, fixedValue);
                                                         modifiedFile = true;
