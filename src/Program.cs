@@ -157,7 +157,7 @@ namespace CleanUsingXmlns
                             {
                                 // Rewriting replaces the file with the collected lines, joined by
                                 // the platform's newline.
-                                File.WriteAllLines(fileName, modifiedlines.ToArray());
+                                File.WriteAllLines(fileName, modifiedlines);
                                 Console.WriteLine("CleanUsingXmlns updated file: {0}", fileName);
                             }
 
